@@ -1,0 +1,9 @@
+namespace IxleRio.Publishing.Mobile
+{
+    public interface IImageServiceSettings
+    {
+        string GroupName { get; set; }
+
+        string Url { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace IxleRio.Publishing.Mobile
+{
+    internal enum MobiIndexEntryType
+    {
+        Periodical = 0,
+        Section = 1,
+        Article = 2
+    }
+
+    internal class MobiIndexTextRecordData
+    {
+        public int ContinuingNode = -1;
+        public int ContinuingNodeParent = -1;
+        public int OpeningNode = -1;
+        public int OpeningNodeParent = -1;
+        public int CurrentSectionNodeCount = -1;
+        public int NextSectionNumber = -1;
+        public int NextSectionOpeningNode = -1;
+        public int NextSectionNodeCount = -1;
+    }
+}

@@ -1,0 +1,234 @@
+/*
+ * Builds the navigation for two e-book formats: the binary index record of a periodical section,
+ * and an XHTML contents page. MobiSection serializes its offsets and its parent and child indexes
+ * into one record, taking positions from its base entry. EpubTocBuilder fills the document from
+ * its base builder with a title, stylesheets, a legal notice and a two-column table of sections.
+ * The cover takes the first left-hand cell. GetBreakIndices decides where each new table starts,
+ * and Build consumes those indices in ascending order as its row counter reaches them.
+ */
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using log4net;
+using IxleRio.Compression;
+using IxleRio.PressDisplay.ContentDelivery.Common;
+using IxleRio.PressDisplay.DocServer;
+using IxleRio.PressDisplay.DocServerProxy;
+using IxleRio.PressDisplay.Entities;
+using IxleRio.PressDisplay.Entities.Formats;
+using IxleRio.PressDisplay.Entities.Plans;
+using IxleRio.PressDisplay.LegalNotice;
+using IxleRio.Publication;
+using IxleRio.Publishing.Mobile;
+using IxleRio.PressDisplay.Entities.Mobile;
+using IxleRio.PressDisplay.Text.Layout;
+using IxleRio.PressDisplay.Text.Layout.Validation;
+using IxleRio.Publishing.Archiving;
+using IxleRio.Publishing.Constants;
+using IxleRio.PressDisplay.Common;
+
+
+namespace IxleRio.Publishing.Mobile {
+    /// <summary>
+    /// Index entry for one section of a periodical, whose record points to its parent and to its
+    /// first and last children by their CTOC indexes.
+    /// </summary>
+    internal class MobiSection : MobiIndexEntry {
+        
+        public MobiSection(string title, MobiPeriodical periodical)
+            : base(title, periodical) {
+        }
+        
+        public override MobiIndexEntryType Type {
+            get {
+                return MobiIndexEntryType.Section;
+            }
+        }
+        
+        /// <summary>
+        /// Record bytes are two fixed bytes followed by forward variable-width integers in this
+        /// order: offset, length, title CTOC offset, the constant 1, type CTOC offset, parent
+        /// index, first child index, last child index.
+        /// </summary>
+        protected override byte[] IndexRecordData {
+            get {
+                using (MemoryStream memoryStream = new MemoryStream()) {
+                    using (BinaryWriter writer = new BinaryWriter(memoryStream)) {
+                        writer.Write(((byte)(255)));
+                        writer.Write(((byte)(0)));
+                        writer.Write(BinaryUtility.ConvertToVWI(this.Offset, BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(this.Length, BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(this.TitleCtocOffset, BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(1, BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(this.TypeCtocOffset, BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(this.Parent.CtocIndex, BinaryUtility.VWIDirection.Forward));
+                        // A null first child is written as 0, so the record keeps the same number
+                        // of fields.
+                        MobiIndexEntry firstChild = this.GetChild(0);
+                        writer.Write(BinaryUtility.ConvertToVWI(((firstChild != null) 
+                                        ? firstChild.CtocIndex
+                                        : 0), BinaryUtility.VWIDirection.Forward));
+                        // With no children this asks for index -1, and a null result is written as
+                        // 0 like the first child.
+                        MobiIndexEntry lastChild = this.GetChild((this.ChildrenCount - 1));
+                        writer.Write(BinaryUtility.ConvertToVWI(((lastChild != null) 
+                                        ? lastChild.CtocIndex
+                                        : 0), BinaryUtility.VWIDirection.Forward));
+                    }
+                    // Runs after the writer is disposed, which flushes it; MemoryStream.ToArray
+                    // still returns the contents of a closed stream.
+                    return memoryStream.ToArray();
+                }
+            }
+        }
+    }
+}
+
+namespace IxleRio.Publishing.Mobile {
+    internal class EpubTocBuilder : EpubBuilder {
+        
+        public EpubTocBuilder(ClientInfo clientInfo, IPublisherSettings settings, IDeviceProfileSettings deviceProfile)
+            : base(clientInfo, settings, deviceProfile) {
+        }
+
+        /// <summary>Builds table of content document.</summary>
+        /// <param name="mobileLayoutInfo">Publication mobile layout info.</param>
+        public XDocument Build(MobileLayoutInfo mobileLayoutInfo) {
+            // The document title and every table caption use the same localized string, taken in
+            // the layout's culture.
+            InitializeDocument(ResourceManager.GetString("TableOfContents", mobileLayoutInfo.CultureInfo));
+
+			AddStylesheet("css/style.css");
+
+			// The language stylesheet is linked only when the layout reports language-specific
+			// CSS.
+			if (mobileLayoutInfo.HasCSS(MobileLayoutInfo.CssType.Language))
+			{
+				AddStylesheet("css/lang.css");
+			}
+
+            // The legal notice is added to the body before any table, so it appears above the
+            // contents.
+            Body.Add(new XAttribute("class", "toc-body"),
+                new XElement(this.BuildLegalNotice(mobileLayoutInfo, this.ClientInfo))
+                );
+
+            // Sections are split into two columns around midIndex; for 5 sections, midIndex is 2.
+            double rowCountRaw = (double)mobileLayoutInfo.Sections.Count / 2;
+            int midIndex = (int)(Math.Floor(rowCountRaw));
+
+            var breakIndices = GetBreakIndices(midIndex, DeviceProfile.MaxTocRowsOnPage);
+
+            XElement tab = null;
+            bool isFirst = true;
+
+            // Starting at -1 adds one row for the cover, giving midIndex + 1 rows; with 5
+            // sections, rows -1, 0 and 1 hold cover, s0 and s1 on the left.
+            for (int i = -1; i < midIndex; i++)
+            {
+                // The first break index is always -1, so a table exists before the first row is
+                // added.
+                if (breakIndices.Count > 0 && i == breakIndices[0])
+                {
+                    Body.Add(new XElement(XhtmlBuilder._ns + "div",
+                        new XAttribute("class", "toc"),
+                        tab = new XElement(XhtmlBuilder._ns + "table",
+                            new XElement(XhtmlBuilder._ns + "caption", ResourceManager.GetString("TableOfContents", mobileLayoutInfo.CultureInfo)))));
+                    breakIndices.RemoveAt(0);
+
+                    // Only the first table gets the "toc" id.
+                    if(isFirst)
+                    {
+                        tab.Add(new XAttribute("id", "toc"));
+                        isFirst = false;
+                    }
+                }
+
+                XElement row = new XElement(XhtmlBuilder._ns + "tr");
+
+                if (i < 0)
+                {
+                    // The cover row links to the cover file, with "*" in place of a page name.
+                    this.AddSection(row, ResourceManager.GetString("CoverPage", mobileLayoutInfo.CultureInfo).ToUpper(mobileLayoutInfo.CultureInfo), "*", mobileLayoutInfo.CoverFileUrl);
+                }
+                else
+                {
+                    MobileSectionInfo section = mobileLayoutInfo.GetSection(i);
+                    this.AddSection(row, section.SectionName, section.GetPage(0).PageName, section.GetPage(0).MarkupFileUrl);
+                }
+
+                // The right column holds section i + midIndex + 1; with 5 sections, rows -1, 0 and
+                // 1 show s2, s3 and s4.
+                if (i + midIndex + 1 < mobileLayoutInfo.Sections.Count)
+                {
+                    MobileSectionInfo section = mobileLayoutInfo.GetSection(i + midIndex + 1);
+                    this.AddSection(row, section.SectionName, section.GetPage(0).PageName, section.GetPage(0).MarkupFileUrl);
+                }
+                else
+                {
+                    // Empty cells keep every row at four cells when the section count is even;
+                    // with 4 sections the last row's right side is blank.
+                    this.AddEmptySection(row);
+                }
+
+                tab.Add(row);
+            }
+
+            return Document;
+        }
+
+        /// <summary>
+        /// Adds two cells: the section name, cut to the device's maximum length, and a link showing
+        /// the page name in brackets.
+        /// </summary>
+        private void AddSection(XElement rowElement, string sectionName, string referenceName, string referenceUrl) {
+            rowElement.Add(new XElement(XhtmlBuilder._ns + "td", 
+                              new XAttribute("class", "toc-sect"),
+                              TextUtility.CropTextByLength(sectionName, this.DeviceProfile.TocSectionNameMaxLength)),
+                          new XElement(XhtmlBuilder._ns + "td", 
+                              new XAttribute("class", "toc-num"), 
+                              new XElement(XhtmlBuilder._ns + "a", 
+                                  new XAttribute("href", referenceUrl), 
+                                  String.Format("[ {0} ]", referenceName))));
+        }
+
+        private void AddEmptySection(XElement rowElement) {
+            rowElement.Add(
+                new XElement(XhtmlBuilder._ns + "td"),
+                new XElement(XhtmlBuilder._ns + "td"));
+        }
+        
+        private XElement BuildLegalNotice(MobileLayoutInfo mobileLayoutInfo, ClientInfo clientInfo) {
+            return new XElement(XhtmlBuilder._ns + "div", 
+                new XAttribute("class", "legal-notice"),
+                new XElement(XhtmlBuilder._ns + "span", 
+                    Publisher.CreateLegalNotice(mobileLayoutInfo, clientInfo, PublicationFormat.ePub)));
+        }
+
+        /// <summary>
+        /// Break indices start at -1 and step by rowsOnPage. With midIndex 10 and 5 rows per page
+        /// they are -1, 4 and 9.
+        /// </summary>
+        private List<int> GetBreakIndices(int midIndex, int rowsOnPage)
+        {
+            List<int> breakIndices = new List<int>();
+            for (int i = -1; i < midIndex; i += rowsOnPage)
+                breakIndices.Add(i);
+
+            if (breakIndices.Count > 1)
+            {
+                // The remainder is the number of rows in the last table. In the example it is 10 -
+                // 9 = 1, so the last break moves to 8 and the final table gets two rows.
+                int remainder = midIndex - breakIndices[breakIndices.Count - 1];
+                if (remainder < 2)
+                    breakIndices[breakIndices.Count - 1] -= (2 - remainder);
+            }
+
+            return breakIndices;
+        }
+    }
+}
