@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using log4net;
-using IxleRio.Common;
 using IxleRio.Publishing.Mobile;
 
 namespace IxleRio.Publishing.Mobile

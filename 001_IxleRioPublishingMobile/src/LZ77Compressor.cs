@@ -51,8 +51,8 @@ namespace IxleRio.Publishing.Mobile
 
                 // compress current location index
                 int sortedIndex = index - sortedLength;
-                int endLookupIndex = Math.Max(index - WINDOW_SIZE + 1, 0);                
-                while (index >= sortedLength && end - index >= sortedLength && sortedLength <= FRAG_MAX_SIZE)
+                int endLookupIndex = Math.Max(index - WINDOW_SIZE + 1, start);                
+                while (index - start >= sortedLength && end - index >= sortedLength && sortedLength <= FRAG_MAX_SIZE)
                 {
                     int foundIndex = FindLastIndex(data, sortedIndex, endLookupIndex, index, sortedLength);
                     if (foundIndex < 0) // no luck with this length of fragment in data

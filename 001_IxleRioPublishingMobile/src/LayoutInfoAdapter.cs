@@ -14,16 +14,8 @@ using System.Globalization;
 using IxleRio.Utils;
 
 using IxleRio.PressDisplay;
-using IxleRio.PressDisplay.Data;
-using IxleRio.PressDisplay.Core;
-using IxleRio.PressDisplay.Core.Configuration;
-
-using IxleRio.PressDisplay.Text.Common;
 using IxleRio.PressDisplay.Text.Layout;
-
-using IxleRio.PressDisplay.Html.Converter;
-
-using IxleRio.Patterns;
+using RegionInfo = IxleRio.PressDisplay.Text.Layout.RegionInfo;
 
 namespace IxleRio.Publishing.Mobile
 {

@@ -63,7 +63,7 @@ namespace IxleRio.Publishing.Mobile
 
 		public MobiIndexRecord IndexRecord
 		{
-			get { return new MobiIndexRecord(CtocIndex.ToString("D4"), IndexRecordData); }
+			get { return new MobiIndexRecord(CtocIndex.ToString("X4"), IndexRecordData); }
 		}
 
 		protected string SanitizeText(string text)

@@ -14,22 +14,10 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 using log4net;
-using IxleRio.Compression;
 using IxleRio.PressDisplay.ContentDelivery.Common;
 using IxleRio.PressDisplay.DocServer;
-using IxleRio.PressDisplay.DocServerProxy;
-using IxleRio.PressDisplay.Entities;
-using IxleRio.PressDisplay.Entities.Formats;
-using IxleRio.PressDisplay.Entities.Plans;
-using IxleRio.PressDisplay.LegalNotice;
-using IxleRio.Publication;
 using IxleRio.Publishing.Mobile;
-using IxleRio.PressDisplay.Entities.Mobile;
 using IxleRio.PressDisplay.Text.Layout;
-using IxleRio.PressDisplay.Text.Layout.Validation;
-using IxleRio.Publishing.Archiving;
-using IxleRio.Publishing.Constants;
-using IxleRio.PressDisplay.Common;
 
 
 namespace IxleRio.Publishing.Mobile {

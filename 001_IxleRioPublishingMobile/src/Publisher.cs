@@ -16,7 +16,7 @@ namespace IxleRio.Publishing.Mobile
 
 		protected Publisher(IPublisherSettings settings, PublicationFormat publicationFormat)
 		{
-			Settings = settings;
+			Settings = settings ?? SettingsManager.Load();
 			PublicationFormat = publicationFormat;
 
 		    if (Log.IsDebugEnabled)

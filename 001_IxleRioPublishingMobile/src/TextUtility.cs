@@ -55,7 +55,7 @@ namespace IxleRio.Publishing.Mobile
 			return text;
 		}
 
-		public static string ToFirstCapitals(string text, CultureInfo cultureInfo)
+		public static string ToFirstCapitals(this string text, CultureInfo cultureInfo)
 		{
 			StringBuilder sb = new StringBuilder(text.ToLower(cultureInfo));
 			for (int i = sb.Length - 1; i >= 0; i--)

@@ -100,7 +100,7 @@ namespace IxleRio.Publishing.PressReaderUtility
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			if (PublicationFormat != PublicationFormat.Auto)
+			if (PublicationFormat != PublicationFormat.Unknown)
 				sb.Append(", format: ").Append(PublicationFormat);
 			if (!string.IsNullOrEmpty(SourceDirectoryPath))
 				sb.Append(", source path: ").Append(SourceDirectoryPath);
@@ -216,9 +216,9 @@ namespace IxleRio.Publishing.PressReaderUtility
 				try
 				{
 					format = (PublicationFormat)Enum.Parse(typeof(PublicationFormat), arg, true);
-					if (format != PublicationFormat.Auto)
+					if (format != PublicationFormat.Unknown)
 					{
-						if (PublicationFormat == PublicationFormat.Auto)
+						if (PublicationFormat == PublicationFormat.Unknown)
 							PublicationFormat = format;
 						else if (PublicationFormat != format)
 							sb.AppendLine(string.Format("Conflicting output formats: {0} and {1}.", PublicationFormat, format));

@@ -69,7 +69,7 @@ namespace IxleRio.Publishing.PressReaderUtility
 
 				IDeviceProfileSettings deviceProfile = settings.DeviceProfiles.Get(arguments.DeviceProfile);
 				PublicationFormat format = arguments.PublicationFormat;
-				if (format == PublicationFormat.Auto)
+				if (format == PublicationFormat.Unknown)
 					format = deviceProfile.SupportedFormats[0];     // first is default
 				else if (!deviceProfile.SupportedFormats.Contains(arguments.PublicationFormat))
 				{
@@ -86,11 +86,11 @@ namespace IxleRio.Publishing.PressReaderUtility
 				Publisher publisher;
 				switch (format)
 				{
-					case PublicationFormat.Epub:
+					case PublicationFormat.ePub:
 						publisher = new EpubPublisher(settings);
 						break;
 
-					case PublicationFormat.Mobi:
+					case PublicationFormat.MOBI:
 						publisher = new MobiPublisher(settings);
 						break;
 
