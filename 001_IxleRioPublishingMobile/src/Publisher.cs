@@ -21,7 +21,7 @@ namespace IxleRio.Publishing.Mobile
 
 		    if (Log.IsDebugEnabled)
 		    {
-                Log.Debug("Publisher settings: " + Environment.NewLine + SettingsManager.Serialize(settings));
+                Log.Debug("Publisher settings: " + Environment.NewLine + SettingsManager.Serialize(Settings));
 		    }
 		}
 
