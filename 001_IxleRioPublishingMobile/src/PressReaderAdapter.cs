@@ -39,7 +39,7 @@ namespace IxleRio.Publishing.Mobile
                                                                                      new CultureInfo((string)issueElement.Attribute("language")));
         }
 
-        internal static LayoutInfo ReadLayout(XElement issueElement)
+        private static LayoutInfo ReadLayout(XElement issueElement)
         {
             LayoutInfo layoutInfo = new LayoutInfo();
             layoutInfo.CID = (string)issueElement.Attribute("cid");
