@@ -48,6 +48,8 @@ namespace IxleRio.Tests
             Assert.Contains("Harbour bridge reopens after two years of repairs", page1);
             Assert.Contains("A festival to mark the reopening", page1);
             Assert.Contains("src=\"art_1_1_1.jpg\"", page1);
+            Assert.Contains("Go to page A2 &gt;", page1);
+            Assert.DoesNotContain(entries, entry => entry.Key.EndsWith("html") && Encoding.UTF8.GetString(entry.Value).Contains("{0}"));
             Assert.Contains("exclusively for your personal use", Encoding.UTF8.GetString(entries["OEBPS/toc.xhtml"]));
             Assert.True(Sample.IsSampleImage(entries["OEBPS/p01/page_1.jpg"]));
             Assert.True(Sample.IsSampleImage(entries["OEBPS/p01/art_1_1_1.jpg"]));

@@ -47,6 +47,7 @@ namespace IxleRio.Tests
                          MaskProcessor.ProcessMasks("<cid>/<yyyy>-<MM>-<dd>/<issue>_<title>_v<layoutVer>.epub", issue, "Courier", 2));
             Assert.Equal("smpl_08_v.pdf", MaskProcessor.ProcessMasks("<cid>_<dd>_v<title><layoutVer>.pdf", issue, null, 0));
             Assert.Equal("smpl-20261208-x", MaskProcessor.ProcessMasks("<cid>-<yyyyMMdd>-x", "smpl2026120800000003001001.pdf"));
+            Assert.Equal("9.3.25 (25)", MaskProcessor.ProcessMasks("<d>.<M>.<yy> (<y>)", new IssueInfo("smpl", new DateTime(2025, 3, 9), 1), null, 0));
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace IxleRio.Publishing.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Thumbnail for page {0}.
+        ///   Looks up a localized string similar to Thumbnail for page.
         /// </summary>
         internal static string PageImageAlternativeText {
             get {
@@ -180,7 +180,7 @@ namespace IxleRio.Publishing.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Go to page {0}.
+        ///   Looks up a localized string similar to Go to page.
         /// </summary>
         internal static string ToPage {
             get {

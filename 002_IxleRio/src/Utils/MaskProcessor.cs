@@ -134,7 +134,7 @@ namespace IxleRio.Utils
                                 res.Append(layoutVer);
                         }
                         else
-                            res.Append(issueInfo.IssueDate.ToString(mask));
+                            res.Append(issueInfo.IssueDate.ToString(mask.Length == 1 ? "%" + mask : mask));
                         nextMaskEnd += mask.Length;
                     }
                     else
