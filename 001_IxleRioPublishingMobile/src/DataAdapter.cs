@@ -46,14 +46,14 @@ namespace IxleRio.Publishing.Mobile
 
                 using (var stream = new MemoryStream(thumbnail.Data))
                 {
-                    var origImage = (Bitmap)Image.FromStream(stream);
+                    using var origImage = (Bitmap)Image.FromStream(stream);
 
                     if (origImage.RawFormat.Equals(ImageFormat.Png))
                     {
                         return;
                     }
 
-                    var graphics = Graphics.FromImage(origImage);
+                    using var graphics = Graphics.FromImage(origImage);
 
                     double imageScaleFactor = (double)thumbnail.Width / mobileArticleInfo.MobilePageInfo.Width;
                     var regionRectangle = new Rectangle(
@@ -104,10 +104,11 @@ namespace IxleRio.Publishing.Mobile
 
                     if (rects.Count > 0)
                     {
-                        graphics.FillRectangles(new SolidBrush(Color.FromArgb(128, Color.Gray)), rects.ToArray());
+                        using var shade = new SolidBrush(Color.FromArgb(128, Color.Gray));
+                        graphics.FillRectangles(shade, rects.ToArray());
                     }
 
-                    Pen highlightFrame = (this.DeviceProfile.ColorCapability == ColorCapability.Color) ? new Pen(Color.OrangeRed, 2.0f) : new Pen(Color.Black, 3.0f);
+                    using Pen highlightFrame = (this.DeviceProfile.ColorCapability == ColorCapability.Color) ? new Pen(Color.OrangeRed, 2.0f) : new Pen(Color.Black, 3.0f);
                     graphics.DrawRectangle(highlightFrame, regionRectangle);
 
                     using (var newstream = new MemoryStream())

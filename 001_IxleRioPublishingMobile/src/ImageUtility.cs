@@ -23,7 +23,7 @@ namespace IxleRio.Publishing.Mobile
 
         public static ExternalImage LoadFromStream(Stream stream, string contentType)
         {
-            Bitmap bitmap = new Bitmap(stream);
+            using Bitmap bitmap = new Bitmap(stream);
             if (contentType == null)
             {
                 contentType = GetContentType(bitmap);
@@ -39,7 +39,7 @@ namespace IxleRio.Publishing.Mobile
         {
             width = (int)Math.Floor(width * scale / 100.0);
             height = (int)Math.Floor(height * scale / 100.0);
-            Bitmap bitmap = new Bitmap(width, height);
+            using (Bitmap bitmap = new Bitmap(width, height))
             using (MemoryStream ms = new MemoryStream())
             {
                 bitmap.Save(ms, ImageFormat.Jpeg);

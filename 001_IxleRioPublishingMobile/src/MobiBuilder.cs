@@ -81,6 +81,7 @@ namespace IxleRio.Publishing.Mobile
 
             FontFamily mastheadFont = null;
             FontFamily defaultFamily = FontFamily.GenericSerif;
+            FontCollection fontCollection = null;
 
             try
             {
@@ -92,6 +93,7 @@ namespace IxleRio.Publishing.Mobile
                     if (File.Exists(mastheadFontPath))
                     {
                         PrivateFontCollection collection = new PrivateFontCollection();
+                        fontCollection = collection;
                         collection.AddFontFile(mastheadFontPath);
                         mastheadFont = collection.Families[0];
                         Log.DebugFormat("'{0}' font family from '{1}' is used for the masthead.", mastheadFont.Name, mastheadFontPath);
@@ -102,6 +104,7 @@ namespace IxleRio.Publishing.Mobile
                 {
                     //find font by name in system fonts, or use default if masthead font is not found
                     InstalledFontCollection installedFonts = new InstalledFontCollection();
+                    fontCollection = installedFonts;
                     foreach (FontFamily family in installedFonts.Families)
                     {
                         if (string.Equals(DeviceProfile.MastheadFont, family.Name, StringComparison.InvariantCultureIgnoreCase))
@@ -129,6 +132,10 @@ namespace IxleRio.Publishing.Mobile
                 if (mastheadFont != null)
                 {
                     mastheadFont.Dispose();
+                }
+                if (fontCollection != null)
+                {
+                    fontCollection.Dispose();
                 }
             }
         }

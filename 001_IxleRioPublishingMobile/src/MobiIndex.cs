@@ -196,7 +196,7 @@ namespace IxleRio.Publishing.Mobile
 							textRecord.CurrentSectionNodeCount = 1;
 						}
 
-						int textNumberEnd = (int)((entry.Offset + entry.Length) / 4096L);
+						int textNumberEnd = (int)((entry.Offset + entry.Length - 1) / 4096L);
 						if (textNumberEnd > textNumber)
 						{
 							for (int x = textNumber + 1; x <= textNumberEnd; x++)
@@ -264,7 +264,7 @@ namespace IxleRio.Publishing.Mobile
 			}
 
 			// make the last CTOC record the size needed
-			var newSize = _ctocRecordOffset + _ctocRecordOffset % 4;
+			var newSize = _ctocRecordOffset + (4 - _ctocRecordOffset % 4) % 4;
 			var newRecord = new byte[newSize];
 			var lastRecord = _ctocRecords[_ctocRecords.Count - 1];
 			Array.Copy(lastRecord, newRecord, newSize);

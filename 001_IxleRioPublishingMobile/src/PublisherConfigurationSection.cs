@@ -91,7 +91,7 @@ namespace IxleRio.Publishing.Mobile
         {
             get
             {
-                if (_fontFileNameRegex == null || !String.Equals(_fontFileNameRegex.ToString(), FontFileNameRegexPattern, StringComparison.InvariantCultureIgnoreCase))
+                if (_fontFileNameRegex == null || !String.Equals(_fontFileNameRegex.ToString(), FontFileNameRegexPattern, StringComparison.Ordinal))
                 {
                     _fontFileNameRegex = new Regex(FontFileNameRegexPattern);
                 }
@@ -111,7 +111,7 @@ namespace IxleRio.Publishing.Mobile
         {
             get
             {
-                if (_imageFileNameRegex == null || !String.Equals(_imageFileNameRegex.ToString(), ImageFileNameRegexPattern, StringComparison.InvariantCultureIgnoreCase))
+                if (_imageFileNameRegex == null || !String.Equals(_imageFileNameRegex.ToString(), ImageFileNameRegexPattern, StringComparison.Ordinal))
                 {
                     _imageFileNameRegex = new Regex(ImageFileNameRegexPattern);
                 }

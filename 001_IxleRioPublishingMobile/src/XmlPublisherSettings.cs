@@ -52,7 +52,8 @@ namespace IxleRio.Publishing.Mobile
                     _imageServices[imageServiceSettings.GroupName].Add(imageServiceSettings);
                 }
             }
-            return _imageServices[groupName];
+            List<IImageServiceSettings> imageServices;
+            return _imageServices.TryGetValue(groupName, out imageServices) ? imageServices : new List<IImageServiceSettings>();
         }
 
         public string DeviceProfilePath
@@ -96,7 +97,7 @@ namespace IxleRio.Publishing.Mobile
         {
             get
             {
-                if (_fontFileNameRegex == null || !String.Equals(_fontFileNameRegex.ToString(), FontFileNameRegexPattern, StringComparison.InvariantCultureIgnoreCase))
+                if (_fontFileNameRegex == null || !String.Equals(_fontFileNameRegex.ToString(), FontFileNameRegexPattern, StringComparison.Ordinal))
                 {
                     _fontFileNameRegex = new Regex(FontFileNameRegexPattern);
                 }
@@ -115,7 +116,7 @@ namespace IxleRio.Publishing.Mobile
         {
             get
             {
-                if (_imageFileNameRegex == null || !String.Equals(_imageFileNameRegex.ToString(), ImageFileNameRegexPattern, StringComparison.InvariantCultureIgnoreCase))
+                if (_imageFileNameRegex == null || !String.Equals(_imageFileNameRegex.ToString(), ImageFileNameRegexPattern, StringComparison.Ordinal))
                 {
                     _imageFileNameRegex = new Regex(ImageFileNameRegexPattern);
                 }
@@ -146,7 +147,7 @@ namespace IxleRio.Publishing.Mobile
             {
                 return GetTimeSpan(_element, "imageServerTimeout", TimeSpan.Parse(DefaultSettings.ImageServerTimeout));
             }
-            set { SetValue(_element, "imageServerTimeout", value); }
+            set { SetValue(_element, "imageServerTimeout", value.ToString()); }
         }
 
         public bool LoadImagesFromWeb

@@ -44,6 +44,8 @@ namespace IxleRio.Tests
             string opf = Encoding.UTF8.GetString(entries["OEBPS/content.opf"]);
             Assert.Contains("<dc:title>The Sample Courier (18 Dec 2026)</dc:title>", opf);
             Assert.Contains("href=\"p04/page.xhtml\"", opf);
+            Assert.Contains("<dc:identifier id=\"issue\">smpl2026121800000001001001</dc:identifier>", opf);
+            Assert.Contains("name=\"dtb:uid\" content=\"smpl2026121800000001001001\"", Encoding.UTF8.GetString(entries["OEBPS/toc.ncx"]));
             string page1 = Encoding.UTF8.GetString(entries["OEBPS/p01/page.xhtml"]);
             Assert.Contains("Harbour bridge reopens after two years of repairs", page1);
             Assert.Contains("A festival to mark the reopening", page1);

@@ -42,6 +42,8 @@ namespace IxleRio.Tests
             IPublisherSettings settings = SettingsManager.LoadFromFile("config/publisher.xml");
             Assert.Equal("http://127.0.0.1:8085/articles", settings.GetImageServiceSettings("articles").Single().Url);
             Assert.Equal(TimeSpan.FromSeconds(30), settings.ImageServerTimeout);
+            settings.ImageServerTimeout = TimeSpan.FromSeconds(45);
+            Assert.Equal(TimeSpan.FromSeconds(45), settings.ImageServerTimeout);
             Assert.Equal(600, settings.MaxArticleImageScale);
             string serialized = SettingsManager.Serialize(settings);
             Assert.Contains("OPF settings : ", serialized);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using IxleRio.Publishing.Mobile;
 using Xunit;
@@ -87,6 +88,41 @@ namespace IxleRio.Tests
             Assert.Equal(15u, ReadUInt32(entries, 24));
             Assert.Equal("0000", Encoding.ASCII.GetString(entries, 193, 4));
             Assert.Equal(new byte[] { 0xdf, 0x01 }, new[] { entries[197], entries[198] });
+        }
+
+        /// <summary>
+        /// Builds the MOBI records of the sample export with its issue.xml edited.
+        /// </summary>
+        private static MobiContext CreateContext(Func<string, string> edit)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mobi-edited");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "issue.xml"), edit(File.ReadAllText(Path.Combine(Sample.Export, "issue.xml"))));
+            Publisher publisher = new MobiPublisher(Sample.LoadSettings());
+            IDeviceProfileSettings profile = publisher.Settings.DeviceProfiles.Get("kindle");
+            MobileLayoutInfo layout;
+            ClientInfo client;
+            new PressReaderAdapter(publisher, profile).Load(folder, out layout, out client);
+            return new MobiContext(layout, client, profile);
+        }
+
+        [Fact]
+        public void IndexRecordsKeepTheirBoundaries()
+        {
+            // one more byte of titles: the last CTOC record is still padded to four bytes
+            MobiContext context = CreateContext(xml => xml.Replace("Winter sale at Marlow's", "Winter sale at Marlow's!"));
+            Assert.Equal(0, context.Records[context.Records.Count - 4].Length % 4);
+
+            // an article that ends where a text record ends does not continue into the next record
+            const string last = "The club now goes forward to the national finals in March.";
+            context = CreateContext(xml => xml);
+            MobileArticleInfo article = context.MobileLayoutInfo.Pages.SelectMany(p => p.Articles).Single(a => a.Text.EndsWith(last));
+            int padding = 4096 - (int)(context.GetAnchorOffset(MobiContext.CreateEndAnchor(article)) % 4096);
+            context = CreateContext(xml => xml.Replace(last, last + new string('x', padding)));
+            article = context.MobileLayoutInfo.Pages.SelectMany(p => p.Articles).Single(a => a.Text.Contains(last));
+            long end = context.GetAnchorOffset(MobiContext.CreateEndAnchor(article));
+            Assert.Equal(0, end % 4096);
+            Assert.Equal(-1, new MobiIndex(context).GetTextRecordIndexData((int)(end / 4096)).ContinuingNode);
         }
 
         [Fact]
