@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using IxleRio.Collections.Generic;
 using IxleRio.Utils;
 using IxleRio.Utils.DB;
@@ -19,6 +21,8 @@ namespace IxleRio.Tests
             Assert.Equal(1, parsed.IssueVer);
             Assert.Equal("smpl2026121800000001001001", new IssueInfo("smpl", new DateTime(2026, 12, 18, 15, 30, 0), 1).Issue);
             Assert.Equal("smpl2026010200000042001001", new IssueInfo("smpl", "20260102", 42).Issue);
+            IssueInfo version200 = new IssueInfo("smpl", new DateTime(2026, 12, 18), 200);
+            Assert.Equal(version200, new IssueInfo(version200.Issue));
 
             IssueInfo sameOtherCase = new IssueInfo("Smpl", new DateTime(2026, 12, 18), 1);
             Assert.True(parsed.Equals((object)sameOtherCase));
@@ -76,6 +80,15 @@ namespace IxleRio.Tests
                 Assert.False(data.TryGetValue("one", out value));
                 data.Clear();
                 Assert.Equal(0, data.Count);
+
+                // a copy read back from its serialized form can be written to
+                BinaryFormatter formatter = new BinaryFormatter();
+                MemoryStream stream = new MemoryStream();
+                formatter.Serialize(stream, data);
+                stream.Position = 0;
+                NamedData<string> copy = (NamedData<string>)formatter.Deserialize(stream);
+                copy["five"] = "5";
+                Assert.Equal("5", copy["FIVE"]);
             }
         }
 

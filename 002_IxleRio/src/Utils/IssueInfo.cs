@@ -39,7 +39,7 @@ namespace IxleRio.Utils
         private DateTime issueDate;
 
         /// <summary>
-        /// Version number, 0 to 255; the Issue getter writes it as one or two digits inside the
+        /// Version number, 0 to 255; the Issue getter writes it as one to three digits inside the
         /// edition string.
         /// </summary>
         private byte issueVer;
@@ -133,7 +133,7 @@ namespace IxleRio.Utils
         private bool initFromIssue(string issue, bool throwException)
         {
             // The edition string has fixed positions: 0–3 code, 4–7 year, 8–9 month, 10–11 day,
-            // 18–19 version. Positions 12–17 and 20–25 are never read, but the length must still
+            // 17–19 version. Positions 12–16 and 20–25 are never read, but the length must still
             // be exactly 26.
             if (issue == null || issue.Length != 26)
             {
@@ -145,13 +145,15 @@ namespace IxleRio.Utils
                 return false;
             }
 
-            // The code is stored before the date is checked, so a failed parse through the Issue
-            // setter can leave the instance with the new code and its old date and version.
-            this.cid = NormalizeCID(issue.Substring(0, 4));
+            // The parts are parsed into locals and stored only once all of them are valid, so a
+            // failed parse through the Issue setter leaves the instance as it was.
+            string code = NormalizeCID(issue.Substring(0, 4));
 
             int issueYear;
             int issueMonth;
             int issueDay;
+            DateTime date;
+            byte version;
 
             // NumberStyles.None allows digits only, with no sign or spaces. The range checks
             // reject month 13 or day 0 up front, but a day such as 31 in a 30-day month passes
@@ -165,7 +167,7 @@ namespace IxleRio.Utils
                 {
                     // Throws ArgumentOutOfRangeException for a day past the end of its month, for
                     // example month 2 with day 30.
-                    this.issueDate = new DateTime(issueYear, issueMonth, issueDay);
+                    date = new DateTime(issueYear, issueMonth, issueDay);
                 }
                 catch (Exception exc)
                 {
@@ -191,9 +193,9 @@ namespace IxleRio.Utils
                 return false;
             }
 
-            // Parses straight into the field. A version written as 08 gives 8, while text with a
-            // non-digit, such as a space, fails.
-            if (!byte.TryParse(issue.Substring(18, 2), NumberStyles.None, CultureInfo.InvariantCulture, out this.issueVer))
+            // A version written as 008 gives 8, while text with a non-digit, such as a space, or a
+            // value over 255 fails.
+            if (!byte.TryParse(issue.Substring(17, 3), NumberStyles.None, CultureInfo.InvariantCulture, out version))
             {
 				Debug.Fail("Unable to parse version part of issue '" + issue + "'.");
 
@@ -205,8 +207,11 @@ namespace IxleRio.Utils
                 return false;
             }
 
+            this.cid = code;
+            this.issueDate = date;
+            this.issueVer = version;
             // Keeps the input exactly as given, so Issue returns it unchanged, including its
-            // original letter case and the unread positions 12–17 and 20–25, even though cid was
+            // original letter case and the unread positions 12–16 and 20–25, even though cid was
             // lower-cased.
             this.cachedIssue = issue;
             // Forces GetHashCode to recompute from the new fields.
@@ -260,11 +265,15 @@ namespace IxleRio.Utils
                 // Builds the string lazily and reuses it until a setter clears it.
                 if (this.cachedIssue == null)
                 {
-                    // The padding keeps the version in positions 18–19. Version 5 gives 0000000
-                    // plus 5, and version 42 gives 000000 plus 42. In both cases the zero run and
-                    // version fill eight characters, which initFromIssue reads back through
-                    // Substring(18, 2).
-                    if (this.issueVer > 9)
+                    // The padding keeps the version in positions 17–19. Version 5 gives 0000000
+                    // plus 5, version 42 gives 000000 plus 42 and version 200 gives 00000 plus 200.
+                    // In each case the zero run and version fill eight characters, which
+                    // initFromIssue reads back through Substring(17, 3).
+                    if (this.issueVer > 99)
+                    {
+                        this.cachedIssue = this.cid + this.IssueDateString + "00000" + this.issueVer.ToString(CultureInfo.InvariantCulture) + "001001";
+                    }
+                    else if (this.issueVer > 9)
                     {
                         this.cachedIssue = this.cid + this.IssueDateString + "000000" + this.issueVer.ToString(CultureInfo.InvariantCulture) + "001001";
                     }
@@ -423,9 +432,8 @@ namespace IxleRio.Utils
                 return false;
             }
 
-            // Both codes are normally already lower-case through NormalizeCID, so this
-            // case-insensitive check matters only for codes that are not.
-            if (!string.Equals(this.cid, ii.cid, StringComparison.OrdinalIgnoreCase))
+            // Compares with the exact ordinal match also used by the typed Equals, == and CompareTo.
+            if (!string.Equals(this.cid, ii.cid, StringComparison.Ordinal))
             {
                 return false;
             }

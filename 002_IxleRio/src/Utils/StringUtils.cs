@@ -8,7 +8,7 @@ namespace IxleRio.Utils
     public static class StringUtils
     {
         /// <summary>
-        /// Hash of a title code that ignores case, as IssueInfo.Equals compares codes; a null code hashes to 0.
+        /// Hash of a title code that ignores case, so codes that IssueInfo.Equals finds equal hash alike; a null code hashes to 0.
         /// </summary>
         public static int GetHashForCID(string cid)
         {

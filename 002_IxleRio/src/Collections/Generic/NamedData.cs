@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace IxleRio.Collections.Generic
 {
@@ -14,6 +15,11 @@ namespace IxleRio.Collections.Generic
     {
         #region Serialization
         private int m_size;
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            m_LockObj = new object();
+        }
         #endregion
 
         #region Consts
@@ -42,7 +48,7 @@ namespace IxleRio.Collections.Generic
         private ValueCollection m_values; // Provided readonly
 
         [NonSerialized]
-        private readonly object m_LockObj = new object();
+        private object m_LockObj = new object();
 
         #endregion
 
@@ -213,7 +219,8 @@ namespace IxleRio.Collections.Generic
         }
         bool ICollection<KeyValuePair<string, TValue>>.Contains(KeyValuePair<string, TValue> item)
         {
-            return ContainsKey(item.Key);
+            TValue value;
+            return TryGetValue(item.Key, out value) && EqualityComparer<TValue>.Default.Equals(value, item.Value);
         }
         public bool Remove(string name)
         {
@@ -235,7 +242,7 @@ namespace IxleRio.Collections.Generic
             bool res;
             lock (m_LockObj)
             {
-                res = InternalRemove(item.Key);
+                res = ((ICollection<KeyValuePair<string, TValue>>)this).Contains(item) && InternalRemove(item.Key);
             }
             return res;
         }
