@@ -143,7 +143,7 @@ namespace IxleRio.Publishing.PressReaderUtility
 			StringBuilder sb = new StringBuilder();
 
 			List<string> invalidArgs, unnamedArgs;
-			Dictionary<string, string> namedArgs;
+			List<KeyValuePair<string, string>> namedArgs;
 			Parse(args, out unnamedArgs, out namedArgs, out invalidArgs);
 			InterpretUnnamedArguments(unnamedArgs, invalidArgs, sb);
 			InterpretNamedArguments(namedArgs, invalidArgs, sb);
@@ -173,12 +173,12 @@ namespace IxleRio.Publishing.PressReaderUtility
 		/// <param name="namedArgs">arguments with name in a form of "-name:value" or "-name=value"</param>
 		/// <param name="invalidArgs">unparsable arguments or arguments containing nested ':' symbol</param>
 		/// <returns>Returns true if all arguments were parsed.</returns>
-		private bool Parse(string[] args, out List<string> unnamedArgs, out Dictionary<string, string> namedArgs, out List<string> invalidArgs)
+		private bool Parse(string[] args, out List<string> unnamedArgs, out List<KeyValuePair<string, string>> namedArgs, out List<string> invalidArgs)
 		{
 			// initialize vars
 			invalidArgs = new List<string>();
 			unnamedArgs = new List<string>();
-			namedArgs = new Dictionary<string, string>();
+			namedArgs = new List<KeyValuePair<string, string>>();
 			int dividerPos;
 
 			foreach (string arg in args)
@@ -192,7 +192,7 @@ namespace IxleRio.Publishing.PressReaderUtility
 						unnamedArgs.Add(arg.Substring(1));
 					else if (dividerPos > 1 && dividerPos < arg.Length - 1)
 						// named arg
-						namedArgs.Add(arg.Substring(1, dividerPos - 1), arg.Substring(dividerPos + 1));
+						namedArgs.Add(new KeyValuePair<string, string>(arg.Substring(1, dividerPos - 1), arg.Substring(dividerPos + 1)));
 					else
 						// nested divider or missing either name or value
 						invalidArgs.Add(arg);
@@ -255,12 +255,13 @@ namespace IxleRio.Publishing.PressReaderUtility
 		/// <summary>
 		/// Interprets named arguments (e.g. "-src" or "-dev").
 		/// </summary>
-		private void InterpretNamedArguments(Dictionary<string, string> namedArgs, List<string> invalidArgs, StringBuilder sb)
+		private void InterpretNamedArguments(List<KeyValuePair<string, string>> namedArgs, List<string> invalidArgs, StringBuilder sb)
 		{
-			string value;
-			foreach (string name in namedArgs.Keys)
+			string name, value;
+			foreach (KeyValuePair<string, string> namedArg in namedArgs)
 			{
-				value = namedArgs[name];
+				name = namedArg.Key;
+				value = namedArg.Value;
 				if (AreEqual(name, "dev") || AreEqual(name, "device"))
 				{
 					if (DeviceProfile == null)
