@@ -1,12 +1,5 @@
 namespace IxleRio.Publishing.Mobile
 {
-    internal enum MobiIndexEntryType
-    {
-        Periodical = 0,
-        Section = 1,
-        Article = 2
-    }
-
     internal class MobiIndexTextRecordData
     {
         public int ContinuingNode = -1;
