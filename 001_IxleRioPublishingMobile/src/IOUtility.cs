@@ -27,8 +27,8 @@ namespace IxleRio.Publishing.Mobile
 
         public static void PadBytes(BinaryWriter writer, int multiple, byte padding)
         {
-            int num = (int)((multiple - writer.BaseStream.Length % multiple) % multiple);
-            while (num-- > 0)
+            int paddingCount = (int)((multiple - writer.BaseStream.Length % multiple) % multiple);
+            while (paddingCount-- > 0)
             {
                 writer.Write(padding);
             }

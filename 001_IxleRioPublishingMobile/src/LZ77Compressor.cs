@@ -46,38 +46,38 @@ namespace IxleRio.Publishing.Mobile
 
             for (int index = start; index < end; /*empty*/)
             {
-                int sortedPosition = -1;
-                int sortedLength = FRAG_MIN_SIZE;
+                int fragmentPosition = -1;
+                int fragmentLength = FRAG_MIN_SIZE;
 
                 // compress current location index
-                int sortedIndex = index - sortedLength;
+                int lookupIndex = index - fragmentLength;
                 int endLookupIndex = Math.Max(index - WINDOW_SIZE + 1, start);                
-                while (index - start >= sortedLength && end - index >= sortedLength && sortedLength <= FRAG_MAX_SIZE)
+                while (index - start >= fragmentLength && end - index >= fragmentLength && fragmentLength <= FRAG_MAX_SIZE)
                 {
-                    int foundIndex = FindLastIndex(data, sortedIndex, endLookupIndex, index, sortedLength);
+                    int foundIndex = FindLastIndex(data, lookupIndex, endLookupIndex, index, fragmentLength);
                     if (foundIndex < 0) // no luck with this length of fragment in data
                     {
                         break;
                     }
                     else // try a longer fragment to find the longest match within limited length <= FRAG_MAX_SIZE
                     {
-                        sortedPosition = foundIndex;
-                        sortedLength++;
-                        sortedIndex = Math.Min(sortedPosition, index - sortedLength);
+                        fragmentPosition = foundIndex;
+                        fragmentLength++;
+                        lookupIndex = Math.Min(fragmentPosition, index - fragmentLength);
                     }
                 }
 
                 // if fragment of sufficient length coherency found
-                if (sortedLength > FRAG_MIN_SIZE)
+                if (fragmentLength > FRAG_MIN_SIZE)
                 {
-                    sortedLength--; // fragment search was done for sortedLength + 1, reduce 
+                    fragmentLength--; // fragment search was done for fragmentLength + 1, reduce 
 
                     // pack the fragment => 2 bytes: 2 bits => 10 (Control bits), 11 bits => <Fragment Offset>, 3 bits => <Fragment Length> - 3
-                    ushort sortedCode = (ushort)((1 << 15) | ((index - sortedPosition) << 3) | (sortedLength - 3));
-                    outputStream.WriteByte((byte)(sortedCode >> 8));
-                    outputStream.WriteByte((byte)(sortedCode & 0xff));
+                    ushort fragmentCode = (ushort)((1 << 15) | ((index - fragmentPosition) << 3) | (fragmentLength - 3));
+                    outputStream.WriteByte((byte)(fragmentCode >> 8));
+                    outputStream.WriteByte((byte)(fragmentCode & 0xff));
 
-                    index += sortedLength;
+                    index += fragmentLength;
                 }
                 else
                 {
@@ -155,48 +155,48 @@ namespace IxleRio.Publishing.Mobile
         {
             byte[] buffer = new byte[Math.Max(8, FRAG_MAX_SIZE)];
 
-            int packedPair;
-            while ((packedPair = inputStream.ReadByte()) >= 0)
+            int controlByte;
+            while ((controlByte = inputStream.ReadByte()) >= 0)
             {
-                if (packedPair < 128)
+                if (controlByte < 128)
                 {
-                    if (packedPair <= 8 && packedPair > 0)
+                    if (controlByte <= 8 && controlByte > 0)
                     {
-                        int length = inputStream.Read(buffer, 0, packedPair);
-                        if (length != packedPair)
+                        int length = inputStream.Read(buffer, 0, controlByte);
+                        if (length != controlByte)
                         {
                             throw new ApplicationException(string.Format("Incorrect input stream encoding at position {0}: expected to unpack a sequence of {1} byte(s) while actually only {2} byte(s) were available.",
-                                inputStream.Position, packedPair, length));
+                                inputStream.Position, controlByte, length));
                         }
-                        outputStream.Write(buffer, 0, packedPair);
+                        outputStream.Write(buffer, 0, controlByte);
                     }
                     else
                     {
-                        outputStream.WriteByte((byte)packedPair);
+                        outputStream.WriteByte((byte)controlByte);
                     }
                 }
-                else if (packedPair < 192) // byte in [128, 192) range
+                else if (controlByte < 192) // byte in [128, 192) range
                 {
-                    int sortedByte = inputStream.ReadByte();
-                    if (sortedByte < 0)
+                    int nextByte = inputStream.ReadByte();
+                    if (nextByte < 0)
                     {
                         throw new ApplicationException("Unexpectedly reached end of stream while trying to retrieve 2-byte repeating fragment reference.");
                     }
 
                     // decompress the fragment => 2 bytes: 2 bits => 10 (Control bits), 11 bits => <Fragment Offset>, 3 bits => <Fragment Length> - 3
-                    ushort sortedCode = (ushort)(packedPair << 8 | sortedByte);
-                    int sortedOffset = (sortedCode & 0x3ff8) >> 3;
-                    int sortedLength = (sortedCode & 0x0007) + 3;
+                    ushort fragmentCode = (ushort)(controlByte << 8 | nextByte);
+                    int fragmentOffset = (fragmentCode & 0x3ff8) >> 3;
+                    int fragmentLength = (fragmentCode & 0x0007) + 3;
                     long savePosition = outputStream.Position;
-                    outputStream.Seek(-sortedOffset, SeekOrigin.Current);
-                    outputStream.Read(buffer, 0, sortedLength);
+                    outputStream.Seek(-fragmentOffset, SeekOrigin.Current);
+                    outputStream.Read(buffer, 0, fragmentLength);
                     outputStream.Seek(savePosition, SeekOrigin.Begin);
-                    outputStream.Write(buffer, 0, sortedLength);
+                    outputStream.Write(buffer, 0, fragmentLength);
                 }
                 else
                 {
                     outputStream.WriteByte((byte)' ');
-                    outputStream.WriteByte((byte)(packedPair ^ 0x80));
+                    outputStream.WriteByte((byte)(controlByte ^ 0x80));
                 }
             }
         }

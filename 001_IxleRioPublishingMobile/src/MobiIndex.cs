@@ -75,19 +75,19 @@ namespace IxleRio.Publishing.Mobile
 				SectionCount += 1;
 				foreach (var pageInfo in sectionInfo.Pages)
 				{
-					var sbAricles = new StringBuilder();
+					var sbArticles = new StringBuilder();
 					foreach (var articleListing in pageInfo.Articles)
 					{
-						sbAricles.Append(" • ").Append(articleListing.Title);
+						sbArticles.Append(" • ").Append(articleListing.Title);
 					}
-					if (sbAricles.Length > 0)
+					if (sbArticles.Length > 0)
 					{
-						sbAricles.Remove(0, 3);
+						sbArticles.Remove(0, 3);
 					}
 
 					articles.Add(CreateArticleEntry(mobiSection,
 						string.Format(ResourceManager.GetString("PageSummary", cultureInfo), pageInfo.PageName),
-						null, TextUtility.CropText(sbAricles.ToString(), 15),
+						null, TextUtility.CropText(sbArticles.ToString(), 15),
 						mobiContext.GetAnchorOffset(MobiContext.CreateStartAnchor(pageInfo)), pageInfo.Articles.Count > 0 ? mobiContext.GetAnchorOffset(MobiContext.CreateStartAnchor(pageInfo.GetArticle(0))) : mobiContext.GetAnchorOffset(MobiContext.CreateEndAnchor(pageInfo))));
 					foreach (var articleListing in pageInfo.Articles)
 					{

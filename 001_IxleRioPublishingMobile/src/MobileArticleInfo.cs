@@ -226,18 +226,18 @@ namespace IxleRio.Publishing.Mobile
 		{
 			get
 			{
-				int num = NumberOnPage - 2;
+				int articleIndex = NumberOnPage - 2;
 				MobilePageInfo page = MobilePageInfo;
-				while (num < 0)
+				while (articleIndex < 0)
 				{
 					page = page.PreviousPage;
 					if (page == null)
 					{
 						return null;
 					}
-					num = page.Articles.Count - 1;
+					articleIndex = page.Articles.Count - 1;
 				}
-				return page.GetArticle(num);
+				return page.GetArticle(articleIndex);
 			}
 		}
 
@@ -245,18 +245,18 @@ namespace IxleRio.Publishing.Mobile
 		{
 			get
 			{
-				int num = NumberOnPage;
+				int articleIndex = NumberOnPage;
 				MobilePageInfo page = MobilePageInfo;
-				while (num >= page.Articles.Count)
+				while (articleIndex >= page.Articles.Count)
 				{
 					page = page.NextPage;
 					if (page == null)
 					{
 						return null;
 					}
-					num = 0;
+					articleIndex = 0;
 				}
-				return page.GetArticle(num);
+				return page.GetArticle(articleIndex);
 			}
 		}
 
