@@ -42,7 +42,7 @@ namespace IxleRio.Publishing.Mobile
         {
             try
             {
-                var ROUND_CORNER_DELTA = 0;
+                const int ROUND_CORNER_DELTA = 0;
 
                 using (var stream = new MemoryStream(thumbnail.Data))
                 {

@@ -38,8 +38,7 @@ namespace IxleRio.Publishing.Mobile {
                 );
 
             // Sections are split into two columns around midIndex; for 5 sections, midIndex is 2.
-            double rowCountRaw = (double)mobileLayoutInfo.Sections.Count / 2;
-            int midIndex = (int)(Math.Floor(rowCountRaw));
+            int midIndex = mobileLayoutInfo.Sections.Count / 2;
 
             var breakIndices = GetBreakIndices(midIndex, DeviceProfile.MaxTocRowsOnPage);
 
@@ -54,10 +53,10 @@ namespace IxleRio.Publishing.Mobile {
                 // added.
                 if (breakIndices.Count > 0 && i == breakIndices[0])
                 {
-                    Body.Add(new XElement(XhtmlBuilder._ns + "div",
+                    Body.Add(new XElement(_ns + "div",
                         new XAttribute("class", "toc"),
-                        tab = new XElement(XhtmlBuilder._ns + "table",
-                            new XElement(XhtmlBuilder._ns + "caption", ResourceManager.GetString("TableOfContents", mobileLayoutInfo.CultureInfo)))));
+                        tab = new XElement(_ns + "table",
+                            new XElement(_ns + "caption", ResourceManager.GetString("TableOfContents", mobileLayoutInfo.CultureInfo)))));
                     breakIndices.RemoveAt(0);
 
                     // Only the first table gets the "toc" id.
@@ -68,7 +67,7 @@ namespace IxleRio.Publishing.Mobile {
                     }
                 }
 
-                XElement row = new XElement(XhtmlBuilder._ns + "tr");
+                XElement row = new XElement(_ns + "tr");
 
                 if (i < 0)
                 {
@@ -106,26 +105,26 @@ namespace IxleRio.Publishing.Mobile {
         /// the page name in brackets.
         /// </summary>
         private void AddSection(XElement rowElement, string sectionName, string referenceName, string referenceUrl) {
-            rowElement.Add(new XElement(XhtmlBuilder._ns + "td", 
+            rowElement.Add(new XElement(_ns + "td", 
                               new XAttribute("class", "toc-sect"),
                               TextUtility.CropTextByLength(sectionName, this.DeviceProfile.TocSectionNameMaxLength)),
-                          new XElement(XhtmlBuilder._ns + "td", 
+                          new XElement(_ns + "td", 
                               new XAttribute("class", "toc-num"), 
-                              new XElement(XhtmlBuilder._ns + "a", 
+                              new XElement(_ns + "a", 
                                   new XAttribute("href", referenceUrl), 
                                   String.Format("[ {0} ]", referenceName))));
         }
 
         private void AddEmptySection(XElement rowElement) {
             rowElement.Add(
-                new XElement(XhtmlBuilder._ns + "td"),
-                new XElement(XhtmlBuilder._ns + "td"));
+                new XElement(_ns + "td"),
+                new XElement(_ns + "td"));
         }
         
         private XElement BuildLegalNotice(MobileLayoutInfo mobileLayoutInfo, ClientInfo clientInfo) {
-            return new XElement(XhtmlBuilder._ns + "div", 
+            return new XElement(_ns + "div", 
                 new XAttribute("class", "legal-notice"),
-                new XElement(XhtmlBuilder._ns + "span", 
+                new XElement(_ns + "span", 
                     Publisher.CreateLegalNotice(mobileLayoutInfo, clientInfo, PublicationFormat.ePub)));
         }
 

@@ -73,7 +73,7 @@ namespace IxleRio.Publishing.Mobile
                     fragmentLength--; // fragment search was done for fragmentLength + 1, reduce 
 
                     // pack the fragment => 2 bytes: 2 bits => 10 (Control bits), 11 bits => <Fragment Offset>, 3 bits => <Fragment Length> - 3
-                    ushort fragmentCode = (ushort)((1 << 15) | ((index - fragmentPosition) << 3) | (fragmentLength - 3));
+                    ushort fragmentCode = (ushort)((1 << 15) | ((index - fragmentPosition) << 3) | (fragmentLength - FRAG_MIN_SIZE));
                     outputStream.WriteByte((byte)(fragmentCode >> 8));
                     outputStream.WriteByte((byte)(fragmentCode & 0xff));
 
@@ -186,7 +186,7 @@ namespace IxleRio.Publishing.Mobile
                     // decompress the fragment => 2 bytes: 2 bits => 10 (Control bits), 11 bits => <Fragment Offset>, 3 bits => <Fragment Length> - 3
                     ushort fragmentCode = (ushort)(controlByte << 8 | nextByte);
                     int fragmentOffset = (fragmentCode & 0x3ff8) >> 3;
-                    int fragmentLength = (fragmentCode & 0x0007) + 3;
+                    int fragmentLength = (fragmentCode & 0x0007) + FRAG_MIN_SIZE;
                     long savePosition = outputStream.Position;
                     outputStream.Seek(-fragmentOffset, SeekOrigin.Current);
                     outputStream.Read(buffer, 0, fragmentLength);

@@ -155,7 +155,7 @@ namespace IxleRio.Publishing.Mobile
 			{
 				if (entry.Type != MobiIndexEntryType.Periodical)
 				{
-					int textNumber = (int)entry.Offset / 4096;
+					int textNumber = (int)entry.Offset / MobiContext.TEXT_RECORD_SIZE;
 					MobiIndexTextRecordData textRecord = GetTextRecordIndexData(textNumber);
 
 					if (entry.Type == MobiIndexEntryType.Section)
@@ -196,7 +196,7 @@ namespace IxleRio.Publishing.Mobile
 							textRecord.CurrentSectionNodeCount = 1;
 						}
 
-						int textNumberEnd = (int)((entry.Offset + entry.Length - 1) / 4096L);
+						int textNumberEnd = (int)((entry.Offset + entry.Length - 1) / MobiContext.TEXT_RECORD_SIZE);
 						if (textNumberEnd > textNumber)
 						{
 							for (int x = textNumber + 1; x <= textNumberEnd; x++)

@@ -26,7 +26,6 @@ namespace IxleRio.Publishing.Mobile
 		{
 			get
 			{
-				byte[] record;
 				using (MemoryStream ms = new MemoryStream())
 				using (BinaryWriter indxRecordWriter = new BinaryWriter(ms))
 				{
@@ -43,10 +42,8 @@ namespace IxleRio.Publishing.Mobile
                     indxRecordWriter.Write(BinaryUtility.ConvertToVWI(GetChild(0).CtocIndex, BinaryUtility.VWIDirection.Forward));
                     indxRecordWriter.Write(BinaryUtility.ConvertToVWI(GetChild(ChildrenCount - 1).CtocIndex, BinaryUtility.VWIDirection.Forward));
                     indxRecordWriter.Write(BinaryUtility.ConvertToVWI(0, BinaryUtility.VWIDirection.Forward));
-					record = ms.ToArray();
+					return ms.ToArray();
 				}
-
-				return record;
 			}
 		}
 	}

@@ -62,7 +62,7 @@ namespace IxleRio.Publishing.Mobile
 
             foreach (byte[] record in records)
             {
-                BinaryUtility.Write(recordInfo, i * 8, (uint)offset);
+                BinaryUtility.Write(recordInfo, i * 8, offset);
                 BinaryUtility.Write(recordInfo, i * 8 + 4, (uint)i);
 
                 i++;

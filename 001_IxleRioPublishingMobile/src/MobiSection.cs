@@ -26,8 +26,8 @@ namespace IxleRio.Publishing.Mobile {
             get {
                 using (MemoryStream memoryStream = new MemoryStream()) {
                     using (BinaryWriter writer = new BinaryWriter(memoryStream)) {
-                        writer.Write(((byte)(255)));
-                        writer.Write(((byte)(0)));
+                        writer.Write((byte)255);
+                        writer.Write((byte)0);
                         writer.Write(BinaryUtility.ConvertToVWI(this.Offset, BinaryUtility.VWIDirection.Forward));
                         writer.Write(BinaryUtility.ConvertToVWI(this.Length, BinaryUtility.VWIDirection.Forward));
                         writer.Write(BinaryUtility.ConvertToVWI(this.TitleCtocOffset, BinaryUtility.VWIDirection.Forward));
@@ -37,15 +37,11 @@ namespace IxleRio.Publishing.Mobile {
                         // A null first child is written as 0, so the record keeps the same number
                         // of fields.
                         MobiIndexEntry firstChild = this.GetChild(0);
-                        writer.Write(BinaryUtility.ConvertToVWI(((firstChild != null) 
-                                        ? firstChild.CtocIndex
-                                        : 0), BinaryUtility.VWIDirection.Forward));
+                        writer.Write(BinaryUtility.ConvertToVWI(firstChild != null ? firstChild.CtocIndex : 0, BinaryUtility.VWIDirection.Forward));
                         // With no children this asks for index -1, and a null result is written as
                         // 0 like the first child.
-                        MobiIndexEntry lastChild = this.GetChild((this.ChildrenCount - 1));
-                        writer.Write(BinaryUtility.ConvertToVWI(((lastChild != null) 
-                                        ? lastChild.CtocIndex
-                                        : 0), BinaryUtility.VWIDirection.Forward));
+                        MobiIndexEntry lastChild = this.GetChild(this.ChildrenCount - 1);
+                        writer.Write(BinaryUtility.ConvertToVWI(lastChild != null ? lastChild.CtocIndex : 0, BinaryUtility.VWIDirection.Forward));
                     }
                     // Runs after the writer is disposed, which flushes it; MemoryStream.ToArray
                     // still returns the contents of a closed stream.

@@ -276,8 +276,7 @@ namespace IxleRio.Publishing.Mobile
 							ContinuedFromPage, mobileLayoutInfo.PageCount, Title, MobilePageInfo.PageNumber));
 				}
 				MobilePageInfo previousPage = mobileLayoutInfo.GetPage(ContinuedFromPage - 1);
-				MobileArticleInfo article = previousPage.GetArticle(ContinuedFromRegion);
-				return article;
+				return previousPage.GetArticle(ContinuedFromRegion);
 			}
 			return null;
 		}
@@ -298,8 +297,7 @@ namespace IxleRio.Publishing.Mobile
 							ContinuedOnPage, mobileLayoutInfo.PageCount, Title, MobilePageInfo.PageNumber));
 				}
 				MobilePageInfo nextPage = mobileLayoutInfo.GetPage(ContinuedOnPage - 1);
-				MobileArticleInfo article = nextPage.GetArticle(ContinuedOnRegion);
-				return article;
+				return nextPage.GetArticle(ContinuedOnRegion);
 			}
 			return null;
 		}

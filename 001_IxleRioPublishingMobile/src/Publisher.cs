@@ -79,9 +79,7 @@ namespace IxleRio.Publishing.Mobile
 
 		internal static string CreateLegalHeader(MobileLayoutInfo mobileLayoutInfo, ClientInfo clientInfo, PublicationFormat publicationFormat)
 		{
-			string formatString;
-
-			formatString = Resource.ResourceManager.GetString("Format_" + publicationFormat.ToString().ToUpper(), mobileLayoutInfo.CultureInfo);
+			string formatString = Resource.ResourceManager.GetString("Format_" + publicationFormat.ToString().ToUpper(), mobileLayoutInfo.CultureInfo);
 
 			return string.Format(Resource.ResourceManager.GetString("LegalHeader", mobileLayoutInfo.CultureInfo),
 			                     mobileLayoutInfo.Name,

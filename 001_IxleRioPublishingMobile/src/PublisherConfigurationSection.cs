@@ -139,7 +139,7 @@ namespace IxleRio.Publishing.Mobile
             set { EncodingName = value.WebName; }
         }
 
-        [ConfigurationProperty("imageServerTimeout", DefaultValue = "00:02:00")]
+        [ConfigurationProperty("imageServerTimeout", DefaultValue = DefaultSettings.ImageServerTimeout)]
         public TimeSpan ImageServerTimeout
         {
             get { return (TimeSpan)this["imageServerTimeout"]; }

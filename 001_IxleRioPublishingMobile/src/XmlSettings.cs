@@ -16,7 +16,7 @@ namespace IxleRio.Publishing.Mobile
 
 			if (attribute != null)
 			{
-				return		attribute.Value;
+				return attribute.Value;
 			}
 
 			return defaultValue;

@@ -594,9 +594,7 @@ namespace IxleRio.Utils
                 return n;
             }
 
-            n = this.issueVer.CompareTo(other.issueVer);
-
-            return n;
+            return this.issueVer.CompareTo(other.issueVer);
         }
         
         /// <summary>
