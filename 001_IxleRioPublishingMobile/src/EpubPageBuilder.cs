@@ -115,8 +115,6 @@ namespace IxleRio.Publishing.Mobile
 
         private XElement BuildArticle(MobileArticleInfo mobileArticleInfo)
         {
-            CultureInfo cultureInfo = mobileArticleInfo.MobilePageInfo.MobileLayoutInfo.CultureInfo;
-
             // The container id is the anchor used by the page links and by other articles'
             // previous and next links. The legal header is repeated for each article, as on the
             // page.
@@ -209,12 +207,10 @@ namespace IxleRio.Publishing.Mobile
             {
                 foreach (MobileArticleImageInfo articleImage in mobileArticleInfo.Images)//if there is more than 1 image, display just 1st one
                 {
-                    XElement imageParent = articleContainerElement;
-
                     var imageContainer = new XElement(_ns + "div",
                         new XAttribute("class", "img-art"),
                         new XAttribute("style", string.Format("width:{0}px", articleImage.ImageInfo.Image.Width)));
-                    imageParent.Add(imageContainer);
+                    articleContainerElement.Add(imageContainer);
 
                     AppendElement(imageContainer, "span", "img-byline", articleImage.Byline);
 

@@ -10,7 +10,6 @@ namespace IxleRio.Publishing.Mobile
     {
         private XElement _element;
         private XmlOPFSettings _opfSettings;
-        private Dictionary<string, XmlDeviceProfileSettings> _deviceProfiles;
         private Dictionary<string, List<IImageServiceSettings>> _imageServices;
 
         public XmlPublisherSettings(XElement element)
